@@ -1,0 +1,43 @@
+using System;
+using System.Globalization;
+using System.Linq.Expressions;
+
+namespace Telerik.TestStudio.Shared.Storage.Cloud
+{
+	/// <summary>
+	/// Turns query values into string constants in the server's format. Values of other types are
+	/// left unchanged.
+	/// </summary>
+	public class CloudStorageQueryValueFormatter
+	{
+		// The ISO8601 DateTime pattern used for queries...
+		// Example Output: 2008-10-31T17:04:32.000Z
+		private const string ISO8601 = "yyyy-MM-ddTHH:mmm:ssss.fffZ";
+
+		public ConstantExpression FormatValueAsConstant(object value)
+		{
+			// The value must not be null.
+			Type valueType = value.GetType();
+			if (valueType.Equals(typeof(DateTime)))
+			{
+				string odataDateTime = ((DateTime)value).ToString(ISO8601, CultureInfo.InvariantCulture);
+				return Expression.Constant(odataDateTime, odataDateTime.GetType());
+			}
+			if (valueType.Equals(typeof(Guid)))
+			{
+				var guid = ((Guid)value).ToString("D", CultureInfo.InvariantCulture);
+				return Expression.Constant(guid, guid.GetType());
+			}
+			else if (valueType.Equals(typeof(string)))
+			{
+				var s = value as string;
+				// Doubled backslashes are collapsed first and then every backslash is doubled. As
+				// a result, a\b and a\\b both become a\\b.
+				s = s.Replace("\\\\", "\\").Replace("\\", "\\\\");
+				return Expression.Constant(s, s.GetType());
+			}
+
+			return Expression.Constant(value);
+		}
+	}
+}
