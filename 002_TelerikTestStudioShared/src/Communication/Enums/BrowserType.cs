@@ -1,0 +1,11 @@
+namespace Telerik.TestStudio.Shared.Communication.Enums
+{
+	public enum BrowserType
+	{
+		InternetExplorer,
+		Firefox,
+		Chrome,
+		Safari,
+		Edge
+	}
+}

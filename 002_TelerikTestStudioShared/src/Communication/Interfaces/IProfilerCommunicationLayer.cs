@@ -1,0 +1,6 @@
+namespace Telerik.TestStudio.Shared.Communication.Interfaces
+{
+	public interface IProfilerCommunicationLayer : IBaseCommunicationLayer
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace Telerik.TestStudio.Shared.Communication.Transports
+{
+	public enum MachineState
+	{
+		NotReady,
+		ReadyToExecute
+	}
+}

@@ -1,0 +1,7 @@
+namespace Telerik.TestStudio.Interfaces.Storage.Cloud
+{
+    public interface ICloudAccount
+    {
+        bool IsAuthorizedForCloudStorage();
+    }
+}
