@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Formatting;
+using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Telerik.TestStudio.Services.Common.Exceptions;
@@ -31,6 +32,40 @@ namespace Tests.Communication
             Assert.Equal(sent.SourceControlServerUri, raised.SourceControlServerUri);
 
             Assert.Null(await mapper.GetExceptionFromResponse(new HttpResponseMessage(HttpStatusCode.NotFound)));
+        }
+
+        [Fact]
+        public async Task LayerRaisesTheMappedExceptionAndOtherFailuresFallToTheStatusCheck()
+        {
+            var sent = new SourceControlNotReachableException(new Uri("http://scm.example/repo"));
+            var handler = new AnsweringHandler((HttpStatusCode)(int)sent.StatusCode, sent.ErrorDictionary);
+            var layer = Layers.Container().Resolve<IProfilerCommunicationLayer>(
+                new TypedParameter(typeof(Uri), new Uri("http://profiler.example/")),
+                new TypedParameter(typeof(HttpClient), new HttpClient(handler)));
+
+            var raised = await Assert.ThrowsAsync<SourceControlNotReachableException>(() => layer.GetVersion());
+            Assert.Equal(sent.SourceControlServerUri, raised.SourceControlServerUri);
+
+            handler.Status = HttpStatusCode.InternalServerError;
+            await Assert.ThrowsAsync<HttpRequestException>(() => layer.Ping());
+        }
+
+        private class AnsweringHandler : HttpMessageHandler
+        {
+            private readonly object _body;
+
+            public AnsweringHandler(HttpStatusCode status, object body)
+            {
+                Status = status;
+                _body = body;
+            }
+
+            public HttpStatusCode Status { get; set; }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                return Task.FromResult(new HttpResponseMessage(Status) { Content = new ObjectContent<object>(_body, new JsonMediaTypeFormatter()) });
+            }
         }
     }
 }

@@ -1,0 +1,37 @@
+using System;
+using Autofac;
+using Newtonsoft.Json;
+using Telerik.TestStudio.Interfaces.Serialization;
+using Telerik.TestStudio.Shared;
+
+namespace Tests.Communication
+{
+    /// <summary>
+    /// Joins the library as its caller does: SharedModule and the caller's serializer.
+    /// </summary>
+    internal static class Layers
+    {
+        public static IContainer Container()
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterModule<SharedModule>();
+            builder.RegisterType<JsonSerializerService>().As<ISerializerService>();
+            return builder.Build();
+        }
+
+        public static T At<T>(Uri uri)
+        {
+            return Container().Resolve<T>(new TypedParameter(typeof(Uri), uri));
+        }
+    }
+
+    internal class JsonSerializerService : ISerializerService
+    {
+        public JsonSerializerSettings SerializerSettings { get; } = new JsonSerializerSettings();
+
+        public T DeserializeFromJSON<T>(string json, bool useNamespaces)
+        {
+            return JsonConvert.DeserializeObject<T>(json, SerializerSettings);
+        }
+    }
+}
