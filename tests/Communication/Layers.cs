@@ -1,6 +1,5 @@
 using System;
 using Autofac;
-using Newtonsoft.Json;
 using Telerik.TestStudio.Interfaces.Serialization;
 using Telerik.TestStudio.Shared;
 
@@ -22,16 +21,6 @@ namespace Tests.Communication
         public static T At<T>(Uri uri)
         {
             return Container().Resolve<T>(new TypedParameter(typeof(Uri), uri));
-        }
-    }
-
-    internal class JsonSerializerService : ISerializerService
-    {
-        public JsonSerializerSettings SerializerSettings { get; } = new JsonSerializerSettings();
-
-        public T DeserializeFromJSON<T>(string json, bool useNamespaces)
-        {
-            return JsonConvert.DeserializeObject<T>(json, SerializerSettings);
         }
     }
 }

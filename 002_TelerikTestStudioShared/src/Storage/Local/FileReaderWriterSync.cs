@@ -377,9 +377,7 @@ namespace Telerik.TestStudio.Shared.Storage.Local
                 }
             }
 
-            // Returns a null Task rather than a Task holding null, so awaiting a missing file
-            // throws NullReferenceException.
-            return null;
+            return Task.FromResult<Stream>(null);
         }
 
         /// <summary>
