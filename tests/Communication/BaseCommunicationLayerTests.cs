@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Stubs.Services;
 using Telerik.TestStudio.Interfaces.Serialization;
@@ -58,11 +56,7 @@ namespace Tests.Communication
         [Fact]
         public async Task GetWithRetryGivesUpWhenNothingAnswers()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var layer = new RetryingLayer(new Uri("http://localhost:" + port + "/"));
+            var layer = new RetryingLayer(Layers.Unanswered());
 
             var error = await Assert.ThrowsAsync<AggregateException>(() => layer.Version(TimeSpan.FromSeconds(1)));
             Assert.True(error.InnerExceptions.Count > 1);

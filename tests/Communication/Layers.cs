@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using Autofac;
 using Telerik.TestStudio.Interfaces.Serialization;
 using Telerik.TestStudio.Shared;
@@ -21,6 +23,18 @@ namespace Tests.Communication
         public static T At<T>(Uri uri)
         {
             return Container().Resolve<T>(new TypedParameter(typeof(Uri), uri));
+        }
+
+        /// <summary>
+        /// A loopback address where nothing listens.
+        /// </summary>
+        public static Uri Unanswered()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return new Uri("http://localhost:" + port + "/");
         }
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -141,11 +139,8 @@ namespace Tests.Storage
         [Fact]
         public async Task NothingListeningGivesEmptyAnswers()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var address = new Uri("http://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
-            listener.Stop();
-            var repository = new CloudStorageRepository<StorageDocument<LightTestTransport>, LightTestTransport>(new CloudStorageSession(address), "Tests", "1");
+            var repository = new CloudStorageRepository<StorageDocument<LightTestTransport>, LightTestTransport>(
+                new CloudStorageSession(Tests.Communication.Layers.Unanswered()), "Tests", "1");
 
             Assert.Empty(await repository.All());
             Assert.Null(await repository.GetById("any"));
