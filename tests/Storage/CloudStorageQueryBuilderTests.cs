@@ -35,10 +35,23 @@ namespace Tests.Storage
         }
 
         [Fact]
-        public void CapturedTextHasItsBackslashesDoubledOnce()
+        public void RightSidesAreEvaluatedToTheirValues()
+        {
+            var since = new DateTime(2026, 1, 2, 3, 4, 5, 678, DateTimeKind.Utc);
+            var login = Documents.New("login");
+            DateTime local = since.ToLocalTime();
+
+            Assert.Equal("{ \"Data.Id\" : \"" + login.Data.Id + "\" }", Query<LightTestTransport>(d => d.Data.Id == login.Data.Id));
+            Assert.Equal("{ \"Data.Id\" : \"0f8fad5b-d9cb-469f-a165-70867728950e\" }",
+                Query<LightTestTransport>(d => d.Data.Id == Guid.Parse("0f8fad5b-d9cb-469f-a165-70867728950e")));
+            Assert.Equal("{ \"Metadata.LastUpdate\" : { $gt : \"2026-01-02T03:04:05.678Z\" } }", Query<LightTestTransport>(d => d.Metadata.LastUpdate > local));
+        }
+
+        [Fact]
+        public void CapturedTextIsLeftForTheBuilderToEscape()
         {
             var formatter = new CloudStorageQueryValueFormatter();
-            Assert.Equal(@"C:\\Tests\\a ""b""", formatter.FormatValueAsConstant(@"C:\Tests\a ""b""").Value);
+            Assert.Equal(@"C:\Tests\a ""b""", formatter.FormatValueAsConstant(@"C:\Tests\a ""b""").Value);
             Assert.Equal(@"C:\\Tests", formatter.FormatValueAsConstant(@"C:\\Tests").Value);
             Assert.Equal(5, formatter.FormatValueAsConstant(5).Value);
         }

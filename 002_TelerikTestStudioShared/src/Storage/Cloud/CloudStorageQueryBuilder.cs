@@ -160,11 +160,16 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 
         /// <summary>
         /// Reads the current value of a member access by compiling the expression and reading the
-        /// field or property from the object that owns it.
+        /// field or property from the object that owns it; any other expression, such as a
+        /// conversion or a method call, is compiled and run as a whole.
         /// </summary>
         private object EvaluateToConstant(Expression expression)
         {
              var member = expression as MemberExpression;
+            if(member == null)
+            {
+                return Expression.Lambda(expression).Compile().DynamicInvoke();
+            }
             var objectMember = Expression.Constant(member, typeof(object));
             var getterLambda = Expression.Lambda<Func<object>>(objectMember);
             var getter = getterLambda.Compile();
@@ -173,7 +178,9 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
             MemberExpression evaluatedProperty = evaluatedInnerMember.Value as MemberExpression;
             if(evaluatedProperty.Expression != null)
             {
-                evaluatedInnerMember = evaluatedProperty.Expression as ConstantExpression;
+                // An owner that is itself a member access, as in local.Property, is evaluated first.
+                evaluatedInnerMember = evaluatedProperty.Expression as ConstantExpression
+                    ?? Expression.Constant(Expression.Lambda(evaluatedProperty.Expression).Compile().DynamicInvoke());
             }
 
             if(member.Member.MemberType == MemberTypes.Field)

@@ -20,7 +20,9 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 			Type valueType = value.GetType();
 			if (valueType.Equals(typeof(DateTime)))
 			{
-				string odataDateTime = ((DateTime)value).ToString(ISO8601, CultureInfo.InvariantCulture);
+				// A local time is turned into universal time first, since the pattern ends in Z.
+				DateTime dateTime = (DateTime)value;
+				string odataDateTime = (dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime).ToString(ISO8601, CultureInfo.InvariantCulture);
 				return Expression.Constant(odataDateTime, odataDateTime.GetType());
 			}
 			if (valueType.Equals(typeof(Guid)))
@@ -31,9 +33,8 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 			else if (valueType.Equals(typeof(string)))
 			{
 				var s = value as string;
-				// Doubled backslashes are collapsed first and then every backslash is doubled. As
-				// a result, a\b and a\\b both become a\\b.
-				s = s.Replace("\\\\", "\\").Replace("\\", "\\\\");
+				// Backslashes are kept as they are: the query builder JSON-escapes every string
+				// value, captured or literal, once.
 				return Expression.Constant(s, s.GetType());
 			}
 
