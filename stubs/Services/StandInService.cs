@@ -2,6 +2,7 @@
 // small web service on a free loopback port, in this process, keeping its state in memory. This
 // base serves what every service offers: its version, ping, its request log and being stopped.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -19,6 +20,7 @@ namespace Stubs.Services
     public abstract class StandInService : IAsyncDisposable
     {
         private readonly StringBuilder _log = new StringBuilder();
+        private readonly HashSet<string> _connections = new HashSet<string>();
         private bool _logEnabled;
         private WebApplication _app;
 
@@ -26,6 +28,14 @@ namespace Stubs.Services
         /// The service's address, known once it has started.
         /// </summary>
         public Uri Uri { get; private set; }
+
+        /// <summary>
+        /// How many connections clients have opened to the service.
+        /// </summary>
+        public int Connections
+        {
+            get { lock (_log) return _connections.Count; }
+        }
 
         public async Task StartAsync()
         {
@@ -38,6 +48,7 @@ namespace Stubs.Services
             {
                 lock (_log)
                 {
+                    _connections.Add(context.Connection.Id);
                     if (_logEnabled)
                     {
                         _log.AppendLine(DateTime.UtcNow.ToString("o") + " " + context.Request.Method + " " + context.Request.Path + context.Request.QueryString);

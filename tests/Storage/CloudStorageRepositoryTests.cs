@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -51,6 +52,7 @@ namespace Tests.Storage
             Assert.Equal(login.Data.Id, read.Data.Id);
             Assert.Equal("login", read.Data.Property("Name"));
             Assert.Equal(login.Metadata.LastUpdate, read.Metadata.LastUpdate);
+            Assert.Equal(1, _storage.Connections);
         }
 
         [Fact]
@@ -104,10 +106,11 @@ namespace Tests.Storage
         [Fact]
         public async Task NamedValuesAreQueriedWithAndWithoutMemberInjection()
         {
-            await Repository<ProjectNameTransport>().Add(new[] { Project("Shop"), Project("Blog \"draft\"") });
-            string name = "Blog \"draft\"";
+            await Repository<ProjectNameTransport>().Add(new[] { Project("Shop"), Project("Blog \"draft\""), Project(@"C:\Tests") });
+            string name = "Blog \"draft\"", path = @"C:\Tests";
 
             Assert.Equal(name, Assert.Single(await Repository<ProjectNameTransport>().All(project => project.Data.Name == name)).Data.Name);
+            Assert.Equal(path, Assert.Single(await Repository<ProjectNameTransport>().All(project => project.Data.Name == path)).Data.Name);
             var injected = Repository<ProjectNameTransport>(() => new JsonSerializerSettings());
             Assert.Equal("Shop", (await injected.GetSingle(project => project.Data.Name == "Shop")).Data.Name);
             Assert.Null(await injected.GetSingle(project => project.Data.Name == "Mail"));
@@ -134,10 +137,11 @@ namespace Tests.Storage
             Assert.True(login.Metadata.Deleted);
             Assert.Null(await repository.GetById(login.Id));
             Assert.Equal(search.Id, Assert.Single(await repository.All()).Id);
+            await Assert.ThrowsAsync<HttpRequestException>(() => repository.Update(login));
         }
 
         [Fact]
-        public async Task NothingListeningGivesEmptyAnswers()
+        public async Task NothingListeningGivesEmptyReadsAndFailedWrites()
         {
             var repository = new CloudStorageRepository<StorageDocument<LightTestTransport>, LightTestTransport>(
                 new CloudStorageSession(Tests.Communication.Layers.Unanswered()), "Tests", "1");
@@ -145,8 +149,9 @@ namespace Tests.Storage
             Assert.Empty(await repository.All());
             Assert.Null(await repository.GetById("any"));
             var login = Documents.New("login");
-            await repository.Add(login);
+            await Assert.ThrowsAsync<HttpRequestException>(() => repository.Add(login));
             Assert.Equal(login.Data.Id.ToString(), login.Id);
+            await Assert.ThrowsAsync<HttpRequestException>(() => repository.Add(new[] { login }));
         }
     }
 }

@@ -251,9 +251,8 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 
         public async Task<T> GetSingle(Expression<Func<T, bool>> criteria, CancellationToken token)
         {
-            // The token is not passed on, so this filtered request cannot be cancelled; the first
-            // match is returned, or null when nothing matches or the request failed.
-            var result = await All(criteria);
+            // The first match is returned, or null when nothing matches or the request failed.
+            var result = await All(criteria, token);
             if (result != null)
             {
                 return result.FirstOrDefault();
@@ -283,17 +282,18 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
                 {
                     System.Diagnostics.Debugger.Log(1, "CloudStorageRepository.Add",
                         "response is null due to a hardware connnection error.");
-                    return;
+                    token.ThrowIfCancellationRequested();
+                    throw new HttpRequestException("response is null due to a hardware connnection error.");
                 }
                 response.EnsureSuccessStatusCode();
                 // The "Added" header carries the server's JSON copy of the new document; GetValues
-                // throws if the header is absent, which the catch turns into a silent return.
+                // throws if the header is absent, which the catch logs and passes on.
                 guid = response.Headers.GetValues("Added").FirstOrDefault();
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Debugger.Log(1, "CloudStorageRepository.Add", ex.Message);
-                return;
+                throw;
             }
 
             if (!string.IsNullOrEmpty(guid))
@@ -325,8 +325,8 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 
             try
             {
-                // Errors in the bulk add are only logged; ids and metadata are not written back to
-                // the entities.
+                // Errors in the bulk add are logged and passed on; ids and metadata are not written
+                // back to the entities.
                 var response = await _repositorySession.GetBulkPostResponse<T, U>(HttpMethod.Post, url.ToString(),
                 token, entities, _fieldsList, _schemaSettings);
 
@@ -335,13 +335,15 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
                 {
                     System.Diagnostics.Debugger.Log(1, "CloudStorageRepository.Add bulk",
                         "response is null due to a hardware connnection error.");
-                    return;
+                    token.ThrowIfCancellationRequested();
+                    throw new HttpRequestException("response is null due to a hardware connnection error.");
                 }
                 response.EnsureSuccessStatusCode();
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Debugger.Log(1, "CloudStorageRepository.Add bulk", ex.Message);
+                throw;
             }
         }
 
@@ -368,7 +370,8 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
                 {
                     System.Diagnostics.Debugger.Log(1, "CloudStorageRepository.Update",
                         "response is null due to a hardware connnection error.");
-                    return;
+                    token.ThrowIfCancellationRequested();
+                    throw new HttpRequestException("response is null due to a hardware connnection error.");
                 }
                 response.EnsureSuccessStatusCode();
                 // The "Updated" header holds JSON whose UpdatedDocuments list carries the new
@@ -378,7 +381,7 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
             catch (Exception ex)
             {
                 System.Diagnostics.Debugger.Log(1, "CloudStorageRepository.Update", ex.Message);
-                return;
+                throw;
 
             }
 
@@ -410,9 +413,9 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
              */
             foreach (var entity in entities)
             {
-                // Entities are updated one at a time in order, each as its own request; the token
-                // is not passed on, and a failure in one is logged and does not stop the rest.
-                await Update(entity);
+                // Entities are updated one at a time in order, each as its own request; a failure
+                // in one stops the rest and is passed on.
+                await Update(entity, token);
             }
         }
 

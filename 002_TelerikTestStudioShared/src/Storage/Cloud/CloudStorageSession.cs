@@ -31,6 +31,10 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 		/// before its content is built until its response arrives or the send fails.
 		/// </summary>
 		private static readonly AsyncSemaphore _maxOpenConnectionsFromProcess;
+		/// <summary>
+		/// One client for the whole process, so that its connections are reused across requests.
+		/// </summary>
+		private static readonly HttpClient _client = new HttpClient();
 		static CloudStorageSession()
 		{
 			_maxOpenConnectionsFromProcess = new AsyncSemaphore(10);
@@ -155,7 +159,7 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 					return null;
 
 				HttpResponseMessage response = null;
-				HttpClient client = new HttpClient();
+				HttpClient client = _client;
 				string security = _token;
 
 				HttpRequestMessage request = new HttpRequestMessage(method, resourceUri);
