@@ -180,7 +180,7 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
             {
                 // An owner that is itself a member access, as in local.Property, is evaluated first.
                 evaluatedInnerMember = evaluatedProperty.Expression as ConstantExpression
-                    ?? Expression.Constant(Expression.Lambda(evaluatedProperty.Expression).Compile().DynamicInvoke());
+                    ?? Expression.Constant(EvaluateToConstant(evaluatedProperty.Expression));
             }
 
             if(member.Member.MemberType == MemberTypes.Field)
