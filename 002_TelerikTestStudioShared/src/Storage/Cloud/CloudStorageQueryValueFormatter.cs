@@ -12,7 +12,7 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 	{
 		// The ISO8601 DateTime pattern used for queries...
 		// Example Output: 2008-10-31T17:04:32.000Z
-		private const string ISO8601 = "yyyy-MM-ddTHH:mmm:ssss.fffZ";
+		private const string ISO8601 = "yyyy-MM-ddTHH:mm:ss.fffZ";
 
 		public ConstantExpression FormatValueAsConstant(object value)
 		{

@@ -24,11 +24,10 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
         where U : class, IDataTransport
     {
         /// <summary>
-        /// The pattern is passed to DateTime.ToString with the invariant culture; "mmm" and "ssss"
-        /// are not standard two-digit fields, so the server's parsing of the lastUpdate query value
-        /// depends on this exact text; change it only together with that side.
+        /// The pattern is passed to DateTime.ToString with the invariant culture; the server parses
+        /// the lastUpdate query value in this form.
         /// </summary>
-        const string ISO8601 = "yyyy-MM-ddTHH:mmm:ssss.fffZ";
+        const string ISO8601 = "yyyy-MM-ddTHH:mm:ss.fffZ";
         readonly ICloudStorageSession _repositorySession;
         readonly string _collectionPath;
         IEnumerable<T> _collection;
