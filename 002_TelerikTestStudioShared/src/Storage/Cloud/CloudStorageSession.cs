@@ -94,15 +94,15 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 			Expression<Func<T, bool>> criteria = null)
 			where T : class, IStorageDocument<U> where U : class, IDataTransport
 		{
-			Action<HttpRequestMessage> pr_dataTransportObjectAdderAction = null;
+			Action<HttpRequestMessage> dataTransportObjectAdderAction = null;
 
 			// Check if data transport object has to be inside a "data envelop"
 			if (entity != null)
-				pr_dataTransportObjectAdderAction = request => AddEntityDataToRequest<T, U>(request, entity, schemaSettings);
+				dataTransportObjectAdderAction = request => AddEntityDataToRequest<T, U>(request, entity, schemaSettings);
 
 			// Content is built inside the slot, by a callback, and only when an entity is given.
 			HttpResponseMessage response = await SendRequestAsync<T, U>(method, resourceUri, cancelToken, 
-				pr_dataTransportObjectAdderAction, fieldsList, schemaSettings, criteria);
+				dataTransportObjectAdderAction, fieldsList, schemaSettings, criteria);
 
 			// Release all attachments forcing streams to close
 			if (entity != null && entity.Attachments != null)
@@ -124,16 +124,14 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 			where T : class, IStorageDocument<U> where U : class, IDataTransport
 		{
 			// A null list sends no body. An empty list sends an empty JSON array.
-			Action<HttpRequestMessage> pr_bulkDataAdderAction = null;
+			Action<HttpRequestMessage> bulkDataAdderAction = null;
 
 			// All data transport objects are sent together in one request
 			if (bulkEntityList != null)
-				pr_bulkDataAdderAction = request => AddBulkDataToRequest<T, U>(request, bulkEntityList, schemaSettings);
+				bulkDataAdderAction = request => AddBulkDataToRequest<T, U>(request, bulkEntityList, schemaSettings);
 
-			HttpResponseMessage response = await SendRequestAsync<T, U>(method, resourceUri, cancelToken,
-				pr_bulkDataAdderAction, fieldsList, schemaSettings, criteria);
-
-			return response;
+			return await SendRequestAsync<T, U>(method, resourceUri, cancelToken,
+				bulkDataAdderAction, fieldsList, schemaSettings, criteria);
 		}
 
 		#endregion
@@ -159,15 +157,13 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 					return null;
 
 				HttpResponseMessage response = null;
-				HttpClient client = _client;
-				string security = _token;
 
 				HttpRequestMessage request = new HttpRequestMessage(method, resourceUri);
 
 				// Without a token the request goes out with no Authorization header. The token is
 				// used unchanged as the Basic credential.
-				if (!string.IsNullOrEmpty(security))
-					request.Headers.Authorization = new AuthenticationHeaderValue(AuthenticationSchemes.Basic.ToString(), security);
+				if (!string.IsNullOrEmpty(_token))
+					request.Headers.Authorization = new AuthenticationHeaderValue(AuthenticationSchemes.Basic.ToString(), _token);
 
 				// Data transport object is created and added to request here...
 				// This is done for a POST or PUT
@@ -185,7 +181,7 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
 				try
 				{
 					// Send the request
-					response = await client.SendAsync(request, cancelToken);
+					response = await _client.SendAsync(request, cancelToken);
 				}
 				catch (Exception ex) //Maybe connection with the server is gone!
 				{
