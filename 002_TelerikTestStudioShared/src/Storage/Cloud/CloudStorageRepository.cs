@@ -55,10 +55,10 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
             var jsonFormatter = GetJsonFormatter(doCustomSerialization);
             // Reading the multipart body buffers every part first, so attachment streams stay
             // readable after the loop.
-            var response = (await content.ReadAsMultipartAsync()).Contents;
+            var parts = (await content.ReadAsMultipartAsync()).Contents;
             V result = default(V);
             List<IBinaryStorageDocument> attachments = new List<IBinaryStorageDocument>();
-            foreach (var part in response)
+            foreach (var part in parts)
             {
                 // Only the part whose media type is application/json becomes the result; every
                 // other part is treated as a binary attachment and needs a Content-Disposition
@@ -233,8 +233,7 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
                     return default(T);
                 }
                 response.EnsureSuccessStatusCode();
-                var result = await GetContentAsync<T>(response.Content, true);
-                return result;
+                return await GetContentAsync<T>(response.Content, true);
             }
             catch (Exception ex)
             {
@@ -269,7 +268,7 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
             var url = new UriBuilder(_collectionPath);
             url.Query = "schema=" + _schema;
 
-            var guid = string.Empty;
+            var addedDocument = string.Empty;
             try
             {
                 //if serialization is needed, post data using delegate settings 
@@ -287,7 +286,7 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
                 response.EnsureSuccessStatusCode();
                 // The "Added" header carries the server's JSON copy of the new document; GetValues
                 // throws if the header is absent, which the catch logs and passes on.
-                guid = response.Headers.GetValues("Added").FirstOrDefault();
+                addedDocument = response.Headers.GetValues("Added").FirstOrDefault();
             }
             catch (Exception ex)
             {
@@ -295,11 +294,11 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
                 throw;
             }
 
-            if (!string.IsNullOrEmpty(guid))
+            if (!string.IsNullOrEmpty(addedDocument))
             {
                 // The header text is wrapped as JSON content so it can be read with the same
                 // formatter, but without the custom serialization settings.
-                using (var content = this.CreateJsonContent(guid))
+                using (var content = this.CreateJsonContent(addedDocument))
                 {
                     // response content contains same object with populated fields from server
                     var obj = await GetContentAsync<T>(content, false);
