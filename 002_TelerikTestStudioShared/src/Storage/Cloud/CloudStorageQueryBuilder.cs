@@ -123,11 +123,11 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
                     }
                 }
 
-                var strbeforeformat = leftValueBuilder.ToString();
+                var pathFormat = leftValueBuilder.ToString();
                 leftValueBuilder.Clear();
                 // Formatting with an empty token removes the placeholders, leaving a plain dotted
                 // path.
-                leftValueBuilder.Append(String.Format(strbeforeformat, dynamicMemberToken));
+                leftValueBuilder.Append(String.Format(pathFormat, dynamicMemberToken));
             }
 
             string leftValue = "\"" + leftValueBuilder.ToString() + "\"";
@@ -159,39 +159,33 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
         }
 
         /// <summary>
-        /// Reads the current value of a member access by compiling the expression and reading the
-        /// field or property from the object that owns it; any other expression, such as a
-        /// conversion or a method call, is compiled and run as a whole.
+        /// Reads the current value of a member access from the field or property of the object
+        /// that owns it; any other expression, such as a conversion or a method call, is compiled
+        /// and run as a whole.
         /// </summary>
         private object EvaluateToConstant(Expression expression)
         {
-             var member = expression as MemberExpression;
+            var member = expression as MemberExpression;
             if(member == null)
             {
                 return Expression.Lambda(expression).Compile().DynamicInvoke();
             }
-            var objectMember = Expression.Constant(member, typeof(object));
-            var getterLambda = Expression.Lambda<Func<object>>(objectMember);
-            var getter = getterLambda.Compile();
-            var evaluatedInnerMember = Expression.Constant(getter(), typeof(object));
+            var evaluatedInnerMember = Expression.Constant(member, typeof(object));
 
-            MemberExpression evaluatedProperty = evaluatedInnerMember.Value as MemberExpression;
-            if(evaluatedProperty.Expression != null)
+            if(member.Expression != null)
             {
                 // An owner that is itself a member access, as in local.Property, is evaluated first.
-                evaluatedInnerMember = evaluatedProperty.Expression as ConstantExpression
-                    ?? Expression.Constant(EvaluateToConstant(evaluatedProperty.Expression));
+                evaluatedInnerMember = member.Expression as ConstantExpression
+                    ?? Expression.Constant(EvaluateToConstant(member.Expression));
             }
 
             if(member.Member.MemberType == MemberTypes.Field)
             {
-                var fieldvalue = ((FieldInfo)member.Member).GetValue(evaluatedInnerMember.Value);
-                return fieldvalue;
+                return ((FieldInfo)member.Member).GetValue(evaluatedInnerMember.Value);
             }
             else
             {
-                var propertyValue = ((PropertyInfo)member.Member).GetValue(evaluatedInnerMember.Value, null);
-                return propertyValue;
+                return ((PropertyInfo)member.Member).GetValue(evaluatedInnerMember.Value, null);
             }
         }
 
