@@ -97,7 +97,7 @@ namespace Telerik.TestStudio.Shared.Communication
         /// </summary>
         public async Task<string> GetShadowCopiedLogFileName()
         {
-            string tempDirectory = System.IO.Path.GetTempPath();
+            string tempDirectory = Path.GetTempPath();
 
             if (!Directory.Exists(tempDirectory))
             {
@@ -108,8 +108,7 @@ namespace Telerik.TestStudio.Shared.Communication
             // path inside the temp directory.
             string tempFileName = tempDirectory + Uri.Host + " " + Guid.NewGuid() + ".txt";
 
-            Stream streamFromService = await _httpClient.GetStreamAsync(LogPath);
-            using (Stream logStream = streamFromService)
+            using (Stream logStream = await _httpClient.GetStreamAsync(LogPath))
             {
                 using (Stream fileStream = File.OpenWrite(tempFileName))
                 {

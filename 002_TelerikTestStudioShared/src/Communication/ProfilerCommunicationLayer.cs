@@ -14,11 +14,11 @@ namespace Telerik.TestStudio.Shared.Communication
 		/// Adds no endpoints of its own; all behavior comes from the base layer with the given
 		/// address.
 		/// </summary>
-		public ProfilerCommunicationLayer( Uri executionManagerUri,
+		public ProfilerCommunicationLayer( Uri profilerUri,
 										  ISerializerService serializer,
 										  HttpClient httpClient,
 										  IStatusCodeToExceptionMapper exceptionMapper )
-			: base( executionManagerUri, serializer, httpClient, exceptionMapper ) { }
+			: base( profilerUri, serializer, httpClient, exceptionMapper ) { }
 	}
 
 }

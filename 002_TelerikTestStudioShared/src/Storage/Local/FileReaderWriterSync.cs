@@ -201,7 +201,7 @@ namespace Telerik.TestStudio.Shared.Storage.Local
         {
             // A later absolute part discards the earlier parts, so an absolute id would escape the
             // collection folder.
-            return Path.Combine(parts.ToArray());
+            return Path.Combine(parts);
         }
 
         /// <summary>

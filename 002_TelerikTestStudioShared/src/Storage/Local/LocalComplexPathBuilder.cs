@@ -91,12 +91,12 @@ namespace Telerik.TestStudio.Shared.Storage.Local
         {
             // Creates the per-document folder, not just the collection folder, so the later write
             // has a parent.
-            string full_path = _fileReaderWriter.PathCombine(CollectionPath, data.Id.ToString());
+            string fullPath = _fileReaderWriter.PathCombine(CollectionPath, data.Id.ToString());
 
             // Create a storage folder for each entity
-            if (!_fileReaderWriter.DirectoryExists(full_path))
+            if (!_fileReaderWriter.DirectoryExists(fullPath))
             {
-                _fileReaderWriter.CreateDirectory(full_path); //Create the collection folder
+                _fileReaderWriter.CreateDirectory(fullPath); //Create the collection folder
             }
         }
     }
