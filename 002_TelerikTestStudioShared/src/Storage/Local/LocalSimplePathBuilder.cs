@@ -87,12 +87,9 @@ namespace Telerik.TestStudio.Shared.Storage.Local
         public void CreateCollectionIfNotExists(IDataTransport data)
         {
             // The data argument is not used; the whole collection shares one folder.
-            var path = CollectionPath;
-
-            // Create a storage folder for each entity
-            if (!_fileReaderWriter.DirectoryExists(path))
+            if (!_fileReaderWriter.DirectoryExists(CollectionPath))
             {
-                _fileReaderWriter.CreateDirectory(path); //Create the collection folder
+                _fileReaderWriter.CreateDirectory(CollectionPath); //Create the collection folder
             }
         }
     }

@@ -186,8 +186,7 @@ namespace Telerik.TestStudio.Shared.Storage.Local
         public async Task<T> GetById(string id, CancellationToken token)
         {
             var file = _pathBuilder.GetItemPath(id);
-            var item = await LoadLocalDocumentAsync(file);
-            return item;
+            return await LoadLocalDocumentAsync(file);
         }
 
         /// <summary>
