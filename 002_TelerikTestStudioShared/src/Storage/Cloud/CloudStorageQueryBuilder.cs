@@ -170,22 +170,23 @@ namespace Telerik.TestStudio.Shared.Storage.Cloud
             {
                 return Expression.Lambda(expression).Compile().DynamicInvoke();
             }
-            var evaluatedInnerMember = Expression.Constant(member, typeof(object));
+            // A static member has no owner.
+            object owner = null;
 
             if(member.Expression != null)
             {
                 // An owner that is itself a member access, as in local.Property, is evaluated first.
-                evaluatedInnerMember = member.Expression as ConstantExpression
-                    ?? Expression.Constant(EvaluateToConstant(member.Expression));
+                var ownerConstant = member.Expression as ConstantExpression;
+                owner = ownerConstant != null ? ownerConstant.Value : EvaluateToConstant(member.Expression);
             }
 
             if(member.Member.MemberType == MemberTypes.Field)
             {
-                return ((FieldInfo)member.Member).GetValue(evaluatedInnerMember.Value);
+                return ((FieldInfo)member.Member).GetValue(owner);
             }
             else
             {
-                return ((PropertyInfo)member.Member).GetValue(evaluatedInnerMember.Value, null);
+                return ((PropertyInfo)member.Member).GetValue(owner, null);
             }
         }
 
